@@ -1,0 +1,115 @@
+-- Stand-in for the Encore Pro SQL Server database, which can't be had here: the tables and the stored procedures
+-- that HL7DataAccess calls, under the same names and parameter names. The procedures name each column by its
+-- table, since MariaDB reads a bare name that a parameter also has as the parameter.
+
+-- InteractionTypeID: 1 compliance download, 2 prescription, 3 HL7 order (Encore.DataContainers.InteractionTypes).
+CREATE TABLE Interactions (
+	InteractionID INT AUTO_INCREMENT PRIMARY KEY,
+	InteractionTypeID SMALLINT NOT NULL,
+	PatientID INT NOT NULL,
+	CompanyID SMALLINT NOT NULL,
+	InteractionGUID CHAR(36) NOT NULL,
+	CreatedBy INT NULL,
+	Username VARCHAR(50) NULL,
+	LastUpdateTime DATETIME NOT NULL,
+	InteractionTime DATETIME NOT NULL
+);
+
+CREATE TABLE HL7Orders (
+	InteractionID INT PRIMARY KEY,
+	OrderNumber VARCHAR(50) NULL,
+	DeviceID SMALLINT NULL,
+	UnitModeID SMALLINT NULL,
+	UnitModeGroupID INT NULL,
+	TransactionTime DATETIME NULL,
+	EffectiveTime DATETIME NULL,
+	PatientClass VARCHAR(50) NULL,
+	Location VARCHAR(100) NULL,
+	Active BOOL NOT NULL DEFAULT 1
+);
+
+-- The HL7 state of an interaction that Encore has to send: Pending, Sent or Failed.
+CREATE TABLE HL7Queue (
+	InteractionID INT PRIMARY KEY,
+	Status VARCHAR(7) NOT NULL,
+	FailureReason VARCHAR(1000) NULL
+);
+
+CREATE TABLE HL7Settings (
+	CompanyID SMALLINT PRIMARY KEY,
+	HL7Enabled BOOL NOT NULL,
+	ResultsTrigger VARCHAR(50) NULL,
+	OnlyActiveOrders BOOL NOT NULL,
+	PollForPrescriptions BOOL NOT NULL,
+	PollForComplianceData BOOL NOT NULL
+);
+
+CREATE TABLE Offices (
+	OfficeID INT AUTO_INCREMENT PRIMARY KEY,
+	CompanyID SMALLINT NOT NULL,
+	OfficeName VARCHAR(100) NOT NULL
+);
+
+CREATE TABLE Clinicians (
+	ClinicianID INT AUTO_INCREMENT PRIMARY KEY,
+	CompanyID SMALLINT NOT NULL,
+	FirstName VARCHAR(50) NOT NULL,
+	LastName VARCHAR(50) NOT NULL
+);
+
+CREATE TABLE People (
+	PersonID INT AUTO_INCREMENT PRIMARY KEY,
+	FirstName VARCHAR(50) NULL,
+	LastName VARCHAR(50) NULL,
+	Title VARCHAR(50) NULL,
+	Email VARCHAR(100) NULL,
+	OfficeID INT NULL
+);
+
+CREATE TABLE Users (
+	UserID INT AUTO_INCREMENT PRIMARY KEY,
+	Username VARCHAR(50) NOT NULL UNIQUE,
+	Password BINARY(20) NOT NULL,
+	PersonID INT NOT NULL,
+	CompanyID SMALLINT NOT NULL,
+	Deleted BOOL NOT NULL,
+	Locked BOOL NOT NULL,
+	CreatedBy VARCHAR(50) NULL
+);
+
+-- RoleID: 1 administrator, 2 clinician (Encore.Utilities.DAToEncoreUserRoleMappingUtility).
+CREATE TABLE PersonRoles (
+	PersonID INT NOT NULL,
+	RoleID INT NOT NULL,
+	PRIMARY KEY (PersonID, RoleID)
+);
+
+DELIMITER //
+
+CREATE PROCEDURE InsertInteraction(IN Username VARCHAR(50), IN CompanyID SMALLINT, IN InteractionTypeID SMALLINT, IN PatientID INT,
+	IN CreatedBy INT, IN InteractionGUID CHAR(36), IN LastUpdateTime DATETIME, IN InteractionTime DATETIME,
+	OUT InteractionID INT, OUT InteractionGUIDout CHAR(36))
+BEGIN
+	SET InteractionGUIDout = COALESCE(InteractionGUID, UUID());
+	INSERT INTO Interactions (InteractionTypeID, PatientID, CompanyID, InteractionGUID, CreatedBy, Username, LastUpdateTime, InteractionTime)
+		VALUES (InteractionTypeID, PatientID, CompanyID, InteractionGUIDout, CreatedBy, Username, LastUpdateTime, InteractionTime);
+	SET InteractionID = LAST_INSERT_ID();
+END //
+
+CREATE PROCEDURE CreateNewProcedureOrder(IN Username VARCHAR(50), IN CompanyID SMALLINT, IN PatientID INT, IN CreatedBy INT,
+	IN InteractionGUID CHAR(36), IN LastUpdateTime DATETIME, IN InteractionTime DATETIME, IN OrderNumber VARCHAR(50),
+	IN DeviceID SMALLINT, IN UnitModeID SMALLINT, IN TransactionTime DATETIME, IN EffectiveTime DATETIME,
+	IN PatientClass VARCHAR(50), IN Location VARCHAR(100), IN UnitModeGroupID INT, OUT InteractionID INT)
+BEGIN
+	DECLARE guid CHAR(36);
+	CALL InsertInteraction(Username, CompanyID, 3, PatientID, CreatedBy, InteractionGUID, LastUpdateTime, InteractionTime, InteractionID, guid);
+	INSERT INTO HL7Orders (InteractionID, OrderNumber, DeviceID, UnitModeID, UnitModeGroupID, TransactionTime, EffectiveTime, PatientClass, Location)
+		VALUES (InteractionID, OrderNumber, DeviceID, UnitModeID, UnitModeGroupID, TransactionTime, EffectiveTime, PatientClass, Location);
+END //
+
+CREATE PROCEDURE GetOrderByInteractionID(IN InteractionID INT)
+BEGIN
+	SELECT o.* FROM HL7Orders o WHERE o.InteractionID = InteractionID;
+END //
+
+DELIMITER ;
