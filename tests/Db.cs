@@ -16,13 +16,25 @@ namespace Obtedex.HL7.HL7Encore.Tests
 			return Random.Shared.Next(1, int.MaxValue);
 		}
 
+		/// <summary>
+		/// An interaction of the given type, as Encore makes it.
+		/// </summary>
+		internal static int NewInteraction(int patientID, int interactionTypeID)
+		{
+			return Convert.ToInt32(Scalar("INSERT INTO Interactions (InteractionTypeID, PatientID, CompanyID, InteractionGUID, LastUpdateTime, InteractionTime) VALUES ("
+				+ interactionTypeID + ", " + patientID + ", 1, UUID(), NOW(), NOW()) RETURNING InteractionID"));
+		}
+
 		internal static object Scalar(string sql)
 		{
 			using (MySqlConnection connection = new MySqlConnection(DALTransaction.ConnectionString))
 			{
 				connection.Open();
-				object value = new MySqlCommand(sql, connection).ExecuteScalar();
-				return value == DBNull.Value ? null : value;
+				using (MySqlCommand command = new MySqlCommand(sql, connection))
+				{
+					object value = command.ExecuteScalar();
+					return value == DBNull.Value ? null : value;
+				}
 			}
 		}
 	}

@@ -112,4 +112,81 @@ BEGIN
 	SELECT o.* FROM HL7Orders o WHERE o.InteractionID = InteractionID;
 END //
 
+CREATE PROCEDURE GetActiveOrderByPatientID(IN PatientID INT)
+BEGIN
+	SELECT o.InteractionID FROM HL7Orders o JOIN Interactions i ON i.InteractionID = o.InteractionID
+		WHERE i.PatientID = PatientID AND o.Active ORDER BY o.InteractionID DESC LIMIT 1;
+END //
+
+CREATE PROCEDURE CancelProcedureOrder(IN InteractionID INT)
+BEGIN
+	UPDATE HL7Orders o SET o.Active = 0 WHERE o.InteractionID = InteractionID;
+END //
+
+CREATE PROCEDURE UpdateHL7OrderForPrescription(IN OrderID INT, IN DeviceID SMALLINT, IN UnitModeID SMALLINT, IN CompanyID SMALLINT,
+	IN UserName VARCHAR(50))
+BEGIN
+	UPDATE HL7Orders o JOIN Interactions i ON i.InteractionID = o.InteractionID
+		SET o.DeviceID = DeviceID, o.UnitModeID = UnitModeID, i.Username = UserName, i.LastUpdateTime = NOW()
+		WHERE o.InteractionID = OrderID AND i.CompanyID = CompanyID;
+END //
+
+CREATE PROCEDURE GetPatientIDByInteraction(IN InteractionID INT, OUT PatientID INT)
+BEGIN
+	SELECT i.PatientID INTO PatientID FROM Interactions i WHERE i.InteractionID = InteractionID;
+END //
+
+-- The active order of the interaction's patient.
+CREATE PROCEDURE GetOrderInteractionFromInteraction(IN InteractionID INT)
+BEGIN
+	CALL GetActiveOrderByPatientID((SELECT i.PatientID FROM Interactions i WHERE i.InteractionID = InteractionID));
+END //
+
+CREATE PROCEDURE GetPrescriptionForActiveOrderByPatientID(IN PatientID INT)
+BEGIN
+	SELECT i.InteractionID FROM Interactions i JOIN HL7Queue q ON q.InteractionID = i.InteractionID
+		WHERE i.PatientID = PatientID AND i.InteractionTypeID = 2 AND q.Status IN ('Pending', 'Sent')
+			AND EXISTS (SELECT 1 FROM HL7Orders o JOIN Interactions oi ON oi.InteractionID = o.InteractionID
+				WHERE oi.PatientID = PatientID AND o.Active)
+		ORDER BY i.InteractionID DESC LIMIT 1;
+END //
+
+CREATE PROCEDURE MarkInteractionAsPending(IN InteractionID INT)
+BEGIN
+	REPLACE INTO HL7Queue VALUES (InteractionID, 'Pending', NULL);
+END //
+
+CREATE PROCEDURE MarkInteractionAsSent(IN InteractionID INT)
+BEGIN
+	REPLACE INTO HL7Queue VALUES (InteractionID, 'Sent', NULL);
+END //
+
+CREATE PROCEDURE InsertHL7Failure(IN InteractionID INT, IN FailureReason VARCHAR(1000))
+BEGIN
+	REPLACE INTO HL7Queue VALUES (InteractionID, 'Failed', FailureReason);
+END //
+
+CREATE PROCEDURE IsHL7PendingByInteractionID(IN InteractionID INT, OUT Pending INT)
+BEGIN
+	SET Pending = EXISTS (SELECT 1 FROM HL7Queue q WHERE q.InteractionID = InteractionID AND q.Status = 'Pending');
+END //
+
+CREATE PROCEDURE GetAllPendingDownloadInteractions()
+BEGIN
+	SELECT q.InteractionID FROM HL7Queue q JOIN Interactions i ON i.InteractionID = q.InteractionID
+		WHERE q.Status = 'Pending' AND i.InteractionTypeID = 1 ORDER BY q.InteractionID;
+END //
+
+CREATE PROCEDURE GetAllPendingPrescriptionInteractions()
+BEGIN
+	SELECT q.InteractionID FROM HL7Queue q JOIN Interactions i ON i.InteractionID = q.InteractionID
+		WHERE q.Status = 'Pending' AND i.InteractionTypeID = 2 ORDER BY q.InteractionID;
+END //
+
+CREATE PROCEDURE DeletePendingPrescriptionInteractions(IN patientID INT)
+BEGIN
+	DELETE q, i FROM HL7Queue q JOIN Interactions i ON i.InteractionID = q.InteractionID
+		WHERE i.PatientID = patientID AND i.InteractionTypeID = 2 AND q.Status = 'Pending';
+END //
+
 DELIMITER ;
