@@ -189,4 +189,22 @@ BEGIN
 		WHERE i.PatientID = patientID AND i.InteractionTypeID = 2 AND q.Status = 'Pending';
 END //
 
+CREATE PROCEDURE SaveHL7Settings(IN CompanyID SMALLINT, IN HL7Enabled BOOL, IN ResultsTrigger VARCHAR(50), IN OnlyActiveOrders BOOL,
+	IN PollForPrescriptions BOOL, IN PollForComplianceData BOOL, OUT Success TINYINT)
+BEGIN
+	REPLACE INTO HL7Settings VALUES (CompanyID, HL7Enabled, ResultsTrigger, OnlyActiveOrders, PollForPrescriptions, PollForComplianceData);
+	SET Success = ROW_COUNT() > 0;
+END //
+
+CREATE PROCEDURE GetHL7Settings(IN CompanyID INT)
+BEGIN
+	SELECT s.* FROM HL7Settings s WHERE s.CompanyID = CompanyID;
+END //
+
+CREATE PROCEDURE DatabaseTableExists(IN tableName VARCHAR(64), OUT databaseTableExists INT)
+BEGIN
+	SELECT COUNT(*) INTO databaseTableExists FROM information_schema.TABLES t
+		WHERE t.TABLE_SCHEMA = DATABASE() AND t.TABLE_NAME = tableName;
+END //
+
 DELIMITER ;
