@@ -16,6 +16,11 @@ namespace Obtedex.HL7.HL7Encore.Tests
 			return Random.Shared.Next(1, int.MaxValue);
 		}
 
+		internal static int NewCompany()
+		{
+			return Random.Shared.Next(100, short.MaxValue);
+		}
+
 		/// <summary>
 		/// An interaction of the given type, as Encore makes it.
 		/// </summary>

@@ -1,4 +1,3 @@
-using System;
 using Encore.Exception;
 using Encore.SqlServer;
 using Obtedex.HL7.HL7Encore.DAL.SQLServer;
@@ -13,7 +12,7 @@ namespace Obtedex.HL7.HL7Encore.Tests
 		public void SavedSettingsLoadBack()
 		{
 			HL7DataAccess data = new HL7DataAccess();
-			int companyID = Random.Shared.Next(100, short.MaxValue);
+			int companyID = Db.NewCompany();
 			Assert.Null(data.GetHL7Settings(companyID).ResultsTrigger);
 
 			Assert.True(data.SaveHL7Settings(companyID, new HL7Settings { HL7Enabled = true, ResultsTrigger = "Download", PollForComplianceData = true }));
@@ -32,7 +31,7 @@ namespace Obtedex.HL7.HL7Encore.Tests
 			{
 				server = encore.DBServer;
 			}
-			int enabled = Random.Shared.Next(100, short.MaxValue), disabled = enabled - 1;
+			int enabled = Db.NewCompany(), disabled = Db.NewCompany();
 			data.SaveHL7Settings(enabled, new HL7Settings { HL7Enabled = true });
 			data.SaveHL7Settings(disabled, new HL7Settings { HL7Enabled = false });
 

@@ -207,4 +207,40 @@ BEGIN
 		WHERE t.TABLE_SCHEMA = DATABASE() AND t.TABLE_NAME = tableName;
 END //
 
+CREATE PROCEDURE GetAllOffices(IN Username VARCHAR(50), IN CompanyID SMALLINT)
+BEGIN
+	SELECT o.OfficeID, o.OfficeName FROM Offices o WHERE o.CompanyID = CompanyID ORDER BY o.OfficeName;
+END //
+
+-- The clinicians of the user's company.
+CREATE PROCEDURE GetClinicians(IN Username VARCHAR(50))
+BEGIN
+	SELECT c.ClinicianID, c.FirstName, c.LastName FROM Clinicians c JOIN Users u ON u.CompanyID = c.CompanyID
+		WHERE u.Username = Username ORDER BY c.LastName, c.FirstName;
+END //
+
+CREATE PROCEDURE GetUserIdByName(IN name VARCHAR(50), OUT UserID INT, OUT CompanyID INT)
+BEGIN
+	SELECT u.UserID, u.CompanyID INTO UserID, CompanyID FROM Users u WHERE u.Username = name;
+END //
+
+-- Creates the person and its user, unless a user has the name already.
+CREATE PROCEDURE InsertUserFromProfile(IN Username VARCHAR(50), IN NewUsername VARCHAR(50), IN password BINARY(20),
+	IN FirstName VARCHAR(50), IN LastName VARCHAR(50), IN Title VARCHAR(50), IN Email VARCHAR(100), IN OfficeID INT,
+	IN Deleted BOOL, IN Locked BOOL, IN companyID INT, OUT userExists TINYINT, OUT PersonID INT)
+BEGIN
+	SET userExists = EXISTS (SELECT 1 FROM Users u WHERE u.Username = NewUsername);
+	IF NOT userExists THEN
+		INSERT INTO People (FirstName, LastName, Title, Email, OfficeID) VALUES (FirstName, LastName, Title, Email, OfficeID);
+		SET PersonID = LAST_INSERT_ID();
+		INSERT INTO Users (Username, Password, PersonID, CompanyID, Deleted, Locked, CreatedBy)
+			VALUES (NewUsername, password, PersonID, companyID, Deleted, Locked, Username);
+	END IF;
+END //
+
+CREATE PROCEDURE AddPersonToRole(IN Username VARCHAR(50), IN PersonID INT, IN roleId INT)
+BEGIN
+	INSERT INTO PersonRoles VALUES (PersonID, roleId);
+END //
+
 DELIMITER ;
