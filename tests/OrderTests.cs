@@ -33,7 +33,8 @@ namespace Obtedex.HL7.HL7Encore.Tests
 
 			int withoutDevice = data.CreateNewProcedureOrder(new HL7Order { OrderNumber = "ORD-2" }, Db.NewPatient(), 1, "hl7");
 			Assert.Null(Db.Scalar("SELECT DeviceID FROM HL7Orders WHERE InteractionID = " + withoutDevice));
-			Assert.Equal((0, 0), (data.GetOrder(withoutDevice).DeviceID, data.GetOrder(withoutDevice).UnitModeID));
+			HL7Order plain = data.GetOrder(withoutDevice);
+			Assert.Equal((0, 0), (plain.DeviceID, plain.UnitModeID));
 			Assert.Null(data.GetOrder(-1));
 		}
 
