@@ -6,7 +6,7 @@ using Encore.DataContainers.BusinessUnits;
 namespace Encore.DataContainers
 {
 	/// <summary>
-	/// Ids of the InteractionTypes table.
+	/// Values of Interactions.InteractionTypeID in the database.
 	/// </summary>
 	public enum InteractionTypes
 	{

@@ -46,7 +46,7 @@ namespace Encore.Utilities
 	public static class DAToEncoreUserRoleMappingUtility
 	{
 		/// <summary>
-		/// Gives the id of the role in the Roles table of the database.
+		/// Gives the RoleID of the role in the database's PersonRoles.
 		/// </summary>
 		public static int mapEAtoDAUserRoles(RoleTypes roleType)
 		{
