@@ -609,9 +609,9 @@ namespace Obtedex.HL7.HL7Encore.DAL.SQLServer
                 {
                     command.AddInParameter("@CompanyID", SqlDbType.Int, CompanyID);
 
-                    using (DataTable NewTheapyDataTable = DBEncore.GetDataTable(command))
+                    using (DataTable dataTable = DBEncore.GetDataTable(command))
                     {
-                        foreach (DataRow row in NewTheapyDataTable.Rows)
+                        foreach (DataRow row in dataTable.Rows)
                         {
                             settings.HL7Enabled = Utility.GetSafeBoolean(row["HL7Enabled"]);
                             settings.OnlyActiveOrders = Utility.GetSafeBoolean(row["OnlyActiveOrders"]);
