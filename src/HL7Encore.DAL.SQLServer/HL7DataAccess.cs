@@ -671,9 +671,7 @@ namespace Obtedex.HL7.HL7Encore.DAL.SQLServer
 
                     DBEncore.ExecuteNonQuery(command);
 
-                    int success = Utility.GetSafeInt(command.GetParameterValue("@Pending"));
-
-					pending = (success == 1) ? true : false;
+					pending = Utility.GetSafeInt(command.GetParameterValue("@Pending")) == 1;
                 }
             }
             catch (System.Exception ex)
@@ -698,9 +696,7 @@ namespace Obtedex.HL7.HL7Encore.DAL.SQLServer
 
 					DBEncore.ExecuteNonQuery(command);
 
-					int success = Utility.GetSafeInt(command.GetParameterValue("@UserID"));
-
-					encoreUserExists = success > 0 ? true : false;
+					encoreUserExists = Utility.GetSafeInt(command.GetParameterValue("@UserID")) > 0;
 				}
 			}
             catch (System.Exception ex)
@@ -736,7 +732,7 @@ namespace Obtedex.HL7.HL7Encore.DAL.SQLServer
                     command.AddInParameter("@Title", SqlDbType.NVarChar, profile.WhoAmI.Title);
                     command.AddInParameter("@Email", SqlDbType.NVarChar, profile.WhoAmI.ContactMethods.GetValue(ContactMethodTypes.email));
                     command.AddInParameter("@OfficeID", SqlDbType.Int, profile.WhoAmI.PersonsOffice.Id);
-                    command.AddInParameter("@Deleted", SqlDbType.Bit, ((profile.Status == UserStatus.Deleted) ? true : false));
+                    command.AddInParameter("@Deleted", SqlDbType.Bit, profile.Status == UserStatus.Deleted);
                     command.AddInParameter("@Locked", SqlDbType.Bit, profile.Locked);
                     command.AddInParameter("@companyID", SqlDbType.Int, companyID);
                     command.AddOutParameter("@userExists", SqlDbType.TinyInt, 1);
