@@ -709,7 +709,7 @@ namespace Obtedex.HL7.HL7Encore.DAL.SQLServer
 
         public bool CreateUserPerson(UserPersonProfile profile, int pwdExpirationOffset, int companyID)
         {
-            bool userExists = false;
+            bool userCreated = false;
 
             try
             {
@@ -743,13 +743,13 @@ namespace Obtedex.HL7.HL7Encore.DAL.SQLServer
                     DBEncore.ExecuteNonQuery(command);
 
                     // See if the username exists
-                    userExists = (Utility.GetSafeInt(command.GetParameterValue("userExists")) == 0);
+                    userCreated = (Utility.GetSafeInt(command.GetParameterValue("userExists")) == 0);
 
                     profile.WhoAmI.Id = Utility.GetSafeInt(command.GetParameterValue("PersonID"));
                 }
 
                 // If user didn't exist then set their roles.
-                if (userExists)
+                if (userCreated)
                 {
                     SetPersonRoles(profile);
                     this.DBEncore.CommitTransaction();
@@ -763,7 +763,7 @@ namespace Obtedex.HL7.HL7Encore.DAL.SQLServer
                 throw new DataAccessException("Could not create user " + profile.Username, ex);
             }
 
-            return userExists;
+            return userCreated;
         }
 
         private void SetPersonRoles(UserPersonProfile userPerson)
