@@ -325,7 +325,8 @@ namespace Obtedex.HL7.HL7Encore.DAL.SQLServer
 					command.AddInParameter("@FailureReason", SqlDbType.NVarChar, reason);
 
 					DBEncore.ExecuteNonQuery(command);
-				}}
+				}
+			}
 			catch (System.Exception ex)
 			{
 				throw new DataAccessException("Could not mark interaction as failed " + interactionID, ex);
